@@ -29,9 +29,9 @@ namespace GiftBox.Agent
             String str = "";
             bool bFor = false;
 
-            // The class name is concatenated unquoted into the WQL text, so it must be a bare
-            // class name; this queries the class definition, not its instances.
-            IEnumerable<CimInstance> qeueryInstance = session.QueryInstances(mmiNameSpace, "WQL", "select * FROM meta_class WHERE __class = " + classname);
+            // The class name is quoted as a string in the WQL text; this queries the class
+            // definition, not its instances.
+            IEnumerable<CimInstance> qeueryInstance = session.QueryInstances(mmiNameSpace, "WQL", "select * FROM meta_class WHERE __class = '" + classname + "'");
             foreach (CimInstance c in qeueryInstance)
             {
                 foreach (CimProperty p in c.CimInstanceProperties)

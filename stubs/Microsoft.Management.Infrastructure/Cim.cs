@@ -37,10 +37,10 @@ namespace Microsoft.Management.Infrastructure
 
         public IEnumerable<CimInstance> QueryInstances(string namespaceName, string queryDialect, string queryExpression)
         {
-            Match m = Regex.Match(queryExpression, @"^select \* from (meta_class where __class = )?(\w+)$", RegexOptions.IgnoreCase);
+            Match m = Regex.Match(queryExpression, @"^select \* from (?:(meta_class) where __class = '(?<c>\w+)'|(?<c>\w+))$", RegexOptions.IgnoreCase);
             if (!m.Success)
                 throw new InvalidOperationException("Invalid query: " + queryExpression);
-            string cls = m.Groups[2].Value;
+            string cls = m.Groups["c"].Value;
             string file = Path.Combine(Environment.GetEnvironmentVariable("CIM_REPOSITORY"), namespaceName.Replace('\\', '/'), cls + ".txt");
             if (!File.Exists(file))
                 throw new InvalidOperationException("Invalid class: " + cls);
