@@ -24,7 +24,7 @@ namespace GiftBox.Agent
             // Each call opens a new local DCOM session that waits at most 30 seconds.
             dop.Timeout = TimeSpan.FromSeconds(30);
 
-            CimSession session = CimSession.Create("localhost", dop);
+            using CimSession session = CimSession.Create("localhost", dop);
            
             String str = "";
             bool bFor = false;
@@ -63,7 +63,7 @@ namespace GiftBox.Agent
             DComSessionOptions dop = new DComSessionOptions();
             dop.Timeout = TimeSpan.FromSeconds(30);
 
-            CimSession session = CimSession.Create("localhost", dop);
+            using CimSession session = CimSession.Create("localhost", dop);
 
             String str = "";
             bool bFor = false;
@@ -136,7 +136,7 @@ namespace GiftBox.Agent
 
             try
             { 
-                RegistryKey regVerInfo = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Windows NT\CurrentVersion");
+                using RegistryKey regVerInfo = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Windows NT\CurrentVersion");
                 // The UBR value is appended after a dot even when the version query failed, so a
                 // failure there yields just ".N"; a missing key or value throws here and leaves
                 // osVer unchanged.

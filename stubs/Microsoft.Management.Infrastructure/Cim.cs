@@ -28,8 +28,12 @@ namespace Microsoft.Management.Infrastructure
         public List<CimProperty> CimInstanceProperties { get; } = new List<CimProperty>();
     }
 
-    public class CimSession
+    public class CimSession : IDisposable
     {
+        public void Dispose()
+        {
+        }
+
         public static CimSession Create(string computerName, Options.DComSessionOptions options)
         {
             return new CimSession();
