@@ -31,8 +31,8 @@ namespace GiftBox.Agent
 
             // The class name is quoted as a string in the WQL text; this queries the class
             // definition, not its instances.
-            IEnumerable<CimInstance> qeueryInstance = session.QueryInstances(mmiNameSpace, "WQL", "select * FROM meta_class WHERE __class = '" + classname + "'");
-            foreach (CimInstance c in qeueryInstance)
+            IEnumerable<CimInstance> queryInstance = session.QueryInstances(mmiNameSpace, "WQL", "select * FROM meta_class WHERE __class = '" + classname + "'");
+            foreach (CimInstance c in queryInstance)
             {
                 foreach (CimProperty p in c.CimInstanceProperties)
                 {
@@ -68,8 +68,8 @@ namespace GiftBox.Agent
             String str = "";
             bool bFor = false;
 
-            IEnumerable<CimInstance> qeueryInstance = session.QueryInstances(mmiNameSpace, "WQL", "select * from " + mmiObjectName);
-            foreach (CimInstance c in qeueryInstance)
+            IEnumerable<CimInstance> queryInstance = session.QueryInstances(mmiNameSpace, "WQL", "select * from " + mmiObjectName);
+            foreach (CimInstance c in queryInstance)
             {
                 foreach (CimProperty p in c.CimInstanceProperties)
                 {
